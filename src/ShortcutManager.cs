@@ -145,7 +145,7 @@ public class ShortcutManager : MonoBehaviour
 		applicationShortcuts.Add(new ActionShortcut(() => motionManager.StartPlayback(), "Play motion", new ActionKey(playKey)));
 		applicationShortcuts.Add(new ActionShortcut(() => motionManager.StopPlayback(), "Stop motion", new ActionKey(stopKey)));
 		applicationShortcuts.Add(new ActionShortcut(() => motionManager.StartRecording(), "Start motion record", new ActionKey(recordKey)));
-		applicationShortcuts.Add(new ActionShortcut(() => motionManager.StartRecording(), "Stop motion record", new ActionKey(stopRecordKey)));
+		applicationShortcuts.Add(new ActionShortcut(() => motionManager.StopRecording(), "Stop motion record", new ActionKey(stopRecordKey)));
 
 		applicationShortcuts.Add(new ActionShortcut(() => calibrator.Calibrate(0), "Calibrate", new ActionKey(calibrateKey)));
 

@@ -25,6 +25,9 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action builder) => sceneBuilders[name] = builder;
 
+        /// <summary>The top-level objects of every loaded scene, active or not, in creation order.</summary>
+        public static GameObject[] RootObjects() => objects.Where(o => !o.destroyed && o.transform.parent == null).ToArray();
+
         /// <summary>Drops every object and registration, as a fresh start of the player.</summary>
         public static void Reset()
         {
@@ -51,7 +54,7 @@ namespace UnityEngine
                 var (name, mode) = pendingScene.Value;
                 pendingScene = null;
                 if (mode == LoadSceneMode.Single)
-                    foreach (var g in objects.Where(o => !o.destroyed && o.transform.parent == null).ToArray()) DestroyNow(g);
+                    foreach (var g in RootObjects().Where(o => o.sceneHandle != -1)) DestroyNow(g);
                 if (!sceneBuilders.TryGetValue(name, out var builder))
                 {
                     Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
@@ -110,7 +113,7 @@ namespace UnityEngine
         /// <summary>Ends the player: every object is disabled and destroyed, as on quitting.</summary>
         public static void Shutdown()
         {
-            foreach (var g in objects.Where(o => !o.destroyed && o.transform.parent == null).ToArray()) DestroyNow(g);
+            foreach (var g in RootObjects()) DestroyNow(g);
             objects.Clear();
             components.Clear();
         }

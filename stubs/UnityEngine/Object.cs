@@ -36,6 +36,13 @@ namespace UnityEngine
             if (!IsNull(obj)) Engine.toDestroy.Add(obj);
         }
 
+        /// <summary>Keeps the object's root when a scene is loaded in Single mode.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var g = target as GameObject ?? (target as Component)?.gameObject;
+            if (g != null) g.transform.root.gameObject.sceneHandle = -1;
+        }
+
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
@@ -97,7 +104,7 @@ namespace UnityEngine
         }
 
         public bool activeSelf => selfActive;
-        public bool activeInHierarchy => selfActive && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => selfActive && !destroyed && (transform?.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Events: UnityEvent with listeners, invoked in the order they were added.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -16,9 +18,19 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) => listeners.Add(d);
         protected void Remove(Delegate d) => listeners.Remove(d);
         public void RemoveAllListeners() => listeners.Clear();
+
+        /// <summary>A call wired in the scene that ignores the event's arguments, as the Unity editor allows.</summary>
+        public void AddVoidPersistentListener(UnityAction call) => listeners.Add(call);
+
         protected void InvokeAll(params object[] args)
         {
-            foreach (var d in listeners.ToArray()) d.DynamicInvoke(args);
+            foreach (var d in listeners.ToArray())
+                if (d is UnityAction action) action();
+                else
+                {
+                    try { d.DynamicInvoke(args); }
+                    catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+                }
         }
     }
 
@@ -27,7 +39,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { foreach (UnityAction d in listeners.ToArray()) d(); }
+        public void Invoke() => InvokeAll();
     }
 
     [Serializable]
@@ -35,7 +47,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in listeners.ToArray()) d(arg0); }
+        public void Invoke(T0 arg0) => InvokeAll(arg0);
     }
 
     [Serializable]
@@ -43,6 +55,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> d in listeners.ToArray()) d(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(arg0, arg1);
     }
 }
