@@ -33,6 +33,7 @@ public static class Program
         Engine.Reset();
         Host.Reset();
         LoadAvatar.avatarFilePath = null;
+        LoadAvatar.avatarIk = null;
         Scenes.Register();
         SceneManager.LoadScene("Startup");
     }

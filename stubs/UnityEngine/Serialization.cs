@@ -18,7 +18,7 @@ namespace UnityEngine
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         static bool Plain(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string);
-        static bool IsSerializableClass(Type t) => (t.Attributes & TypeAttributes.Serializable) != 0;
+        static bool IsSerializableClass(Type t) => t.IsDefined(typeof(SerializableAttribute), false);
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
         internal static bool IsSerializableType(Type t)

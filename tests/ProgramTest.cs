@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the program as the example starts it, in a temporary working folder, with its output kept.
+/// </summary>
+public abstract class ProgramTest : IDisposable
+{
+    protected readonly string folder;
+    protected readonly StringWriter output = new StringWriter();
+    protected readonly StringWriter errors = new StringWriter();
+    readonly string previousFolder = Directory.GetCurrentDirectory();
+    readonly TextWriter previousOut = Console.Out;
+    readonly TextWriter previousError = Console.Error;
+
+    protected ProgramTest()
+    {
+        folder = Directory.CreateTempSubdirectory("tracking").FullName;
+        Directory.SetCurrentDirectory(folder);
+        Console.SetOut(output);
+        Console.SetError(errors);
+        Program.Start();
+    }
+
+    public void Dispose()
+    {
+        Engine.Shutdown();
+        Console.SetOut(previousOut);
+        Console.SetError(previousError);
+        Directory.SetCurrentDirectory(previousFolder);
+        Directory.Delete(folder, true);
+    }
+
+    /// <summary>Runs one input line; the answers are the lines file dialogs read.</summary>
+    protected void Run(string line, params string[] answers)
+    {
+        Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+        Assert.True(Program.Execute(line));
+    }
+
+    protected static GameObject Find(string path) => Program.Find(path);
+
+    protected static T Get<T>(string path) => Find(path).GetComponent<T>();
+
+    protected string WriteVrm()
+    {
+        string path = Path.Combine(folder, "avatar.vrm");
+        TestAvatar.WriteVrm(path);
+        return path;
+    }
+
+    /// <summary>Chooses the test VRM in Startup and starts the Tracking scene with it.</summary>
+    protected void StartTracking()
+    {
+        Run("Menu SelectAvatar.OpenAvatar", WriteVrm());
+        Run("Menu SelectAvatar.StartTracking");
+        Run("wait 2");
+    }
+}
