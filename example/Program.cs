@@ -171,7 +171,8 @@ public static class Program
     {
         int count = m.GetParameters().Length;
         int given = argText.Length == 0 ? 0 : argText.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length;
-        return count == given || (count == 1 && given > 1 && m.GetParameters()[0].ParameterType == typeof(string));
+        // A single string parameter takes the whole rest of the line, which may also be empty.
+        return count == given || (count == 1 && given != 1 && m.GetParameters()[0].ParameterType == typeof(string));
     }
 
     static object Convert(string text, Type type)

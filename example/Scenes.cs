@@ -144,6 +144,7 @@ public static class Scenes
         GameObject sun = Obj("DirectionalLight");
         sun.transform.rotation = Quaternion.Euler(50, 330, 0);
         RenderSettings.sun = sun.AddComponent<Light>();
+        RenderSettings.ambientLight = new Color(0.2f, 0.2f, 0.2f);
         LightingControl lighting = sun.AddComponent<LightingControl>();
 
         Obj("EventSystem").AddComponent<EventSystem>();
