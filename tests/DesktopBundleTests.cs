@@ -89,7 +89,7 @@ public class DesktopBundleTests : ProgramTest
     public void DesktopShowsMovesTheCursorClicksLocksAndHides()
     {
         ShowDesktop("0.5 1.75 0.5", "5 1.5 0.5");
-        Assert.True(Find("Desktop/LockSwitch").activeSelf);
+        Assert.True(Find("Desktop/Monitors").activeSelf && Find("Desktop/LockSwitch").activeSelf);
 
         Run("vr InteractUI LeftHand");
         Assert.Equal((1500, 270, true), (SendKey.cursorX, SendKey.cursorY, SendKey.buttons[0]));
