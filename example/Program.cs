@@ -80,7 +80,7 @@ public static class Program
                 return true;
             case "press":
             case "scroll":
-                var data = new PointerEventData(EventSystem.current);
+                var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
                 if (words[0] == "press") data.button = (PointerEventData.InputButton)int.Parse(words[2]);
                 else data.scrollDelta = new Vector2(0, Number(words[2]));
                 foreach (var c in Find(words[1]).GetComponents<MonoBehaviour>())
@@ -88,7 +88,8 @@ public static class Program
                     if (words[0] == "press" && c is IPointerDownHandler down) down.OnPointerDown(data);
                     if (words[0] == "scroll" && c is IScrollHandler scroll) scroll.OnScroll(data);
                 }
-                Frames(1);
+                // The pressed button is held during the press frame.
+                Hold(1, new KeyCode[0], words[0] == "press" ? new[] { "0", "1", "2" }.Select(b => b == words[2]).ToArray() : null, 0, 0);
                 return true;
             case "device":
                 Host.ConnectDevice(int.Parse(words[1]), new Vector3(Number(words[2]), Number(words[3]), Number(words[4])));
