@@ -312,6 +312,7 @@ public static class Scenes
         ExpressionEdit editor = editorObject.AddComponent<ExpressionEdit>();
         editor.nameField = Field("Name", editorObject, null);
         editor.timeField = Field("Time", editorObject, null);
+        editor.timeField.text = "0";
         editor.keyButtonText = Button("Key", editorObject, editor.BindKey).GetComponentInChildren<Text>();
         Button("Add", editorObject, editor.Add);
         editor.replaceButton = Button("Replace", editorObject, editor.Replace).gameObject;
@@ -336,7 +337,7 @@ public static class Scenes
         Button("Delete", gestureEdit.editingButtons, gestureEdit.DeleteGesture);
         GameObject gestureButton = Obj("GestureButton", prefabs);
         GestureButton gestureButtonScript = gestureButton.AddComponent<GestureButton>();
-        Toggle("Toggle", gestureButton, null).onValueChanged.AddVoidPersistentListener(gestureButtonScript.OnClick);
+        gestureButton.AddComponent<Toggle>().onValueChanged.AddVoidPersistentListener(gestureButtonScript.OnClick);
         Label("Text", gestureButton);
         gestureEdit.buttonPrefab = gestureButton;
         HandGizmoContainer gizmos = Add<HandGizmoContainer>("HandGizmos", canvas);
