@@ -101,8 +101,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Also lists the non-zero muscles of the avatar's human pose.</summary>
         public override string ToString() => "Animator(controller " + controller?.name + ", " +
-            string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value)) + ")";
+            string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value)) +
+            (HumanPoseHandler.poses.TryGetValue(transform, out var pose) ? ", muscles " + string.Join(" ", pose.muscles
+                .Select((m, i) => (m, i)).Where(p => p.m != 0).Select(p => p.i + "=" + p.m.ToString(System.Globalization.CultureInfo.InvariantCulture))) : "") + ")";
     }
 
     public struct HumanPose
