@@ -176,6 +176,8 @@ public static class Scenes
         lengthSlider.AddComponent<LengthSlider>().manager = size;
         size.heightSlider = heightSlider.transform;
         size.lengthSlider = lengthSlider.transform;
+        Button("ResetHeight", rig, size.ResetHeight);
+        Button("ResetLength", rig, size.ResetLength);
         configSaver.sizeScaler = rig.transform;
         configSaver.lengthScaler = scaledArea.transform;
 
@@ -228,7 +230,8 @@ public static class Scenes
         GameObject g = Obj(name, rig);
         g.AddComponent<TrackedPoint>();
         g.AddComponent<SteamVR_TrackedObject>();
-        Add<SteamVR_RenderModel>("Model", g);
+        // The device's model, as SteamVR_RenderModel holds it once loaded.
+        Add<SteamVR_RenderModel>("Model", g).gameObject.AddComponent<MeshRenderer>();
         return g;
     }
 
