@@ -112,9 +112,10 @@ public static class Scenes
         ConfigSaver configSaver = controller.AddComponent<ConfigSaver>();
         Calibrator calibrator = controller.AddComponent<Calibrator>();
         CameraPositionManager cameraPositions = controller.AddComponent<CameraPositionManager>();
+        // The hands' gestures are written before motion playback, so replayed hands win unless kept live.
+        controller.AddComponent<HandPoseManager>();
         MotionManager motion = controller.AddComponent<MotionManager>();
         controller.AddComponent<BlendShapeManager>();
-        controller.AddComponent<HandPoseManager>();
         controller.AddComponent<ExpressionManager>();
         ShortcutManager shortcuts = controller.AddComponent<ShortcutManager>();
         foreach (string action in new[] { "Expression1", "Expression2", "Expression3", "Expression4", "InteractUI" })
@@ -376,6 +377,9 @@ public static class Scenes
         Button("Stop", motionPanel, motion.StopPlayback);
         Button("Save", motionPanel, motion.SaveMotion);
         Button("Load", motionPanel, motion.LoadMotion);
+        ReplayToggle("ReplayEyes", motionPanel, v => motion.replayEyes = v);
+        ReplayToggle("ReplayHands", motionPanel, v => motion.replayHands = v);
+        ReplayToggle("ReplayExpressions", motionPanel, v => motion.replayExpressions = v);
 
         GameObject otherPanel = Panel("OtherPanel", panels);
         Button("LoadScene", otherPanel, otherPanel.AddComponent<LoadScene>().DoLoadScene);
@@ -386,6 +390,14 @@ public static class Scenes
         error.window = Obj("Window", error.gameObject);
         Label("Message", error.window);
         Button("OK", error.window, () => error.window.SetActive(false));
+    }
+
+    /** A toggle shown on, as MotionManager starts replaying everything */
+    static void ReplayToggle(string name, GameObject parent, UnityAction<bool> onChange)
+    {
+        Toggle toggle = Toggle(name, parent, null);
+        toggle.isOn = true;
+        toggle.onValueChanged.AddListener(onChange);
     }
 
     static GameObject Panel(string name, GameObject parent)
