@@ -83,13 +83,16 @@ public static class Program
                 var data = new PointerEventData(EventSystem.current) { position = Input.mousePosition };
                 if (words[0] == "press") data.button = (PointerEventData.InputButton)int.Parse(words[2]);
                 else data.scrollDelta = new Vector2(0, Number(words[2]));
-                foreach (var c in Find(words[1]).GetComponents<MonoBehaviour>())
-                {
-                    if (words[0] == "press" && c is IPointerDownHandler down) down.OnPointerDown(data);
-                    if (words[0] == "scroll" && c is IScrollHandler scroll) scroll.OnScroll(data);
-                }
+                GameObject pointed = Find(words[1]);
                 // The pressed button is held during the press frame.
-                Hold(1, new KeyCode[0], words[0] == "press" ? new[] { "0", "1", "2" }.Select(b => b == words[2]).ToArray() : null, 0, 0);
+                Hold(1, new KeyCode[0], words[0] == "press" ? new[] { "0", "1", "2" }.Select(b => b == words[2]).ToArray() : null, 0, 0, () =>
+                {
+                    foreach (var c in pointed.GetComponents<MonoBehaviour>())
+                    {
+                        if (words[0] == "press" && c is IPointerDownHandler down) down.OnPointerDown(data);
+                        if (words[0] == "scroll" && c is IScrollHandler scroll) scroll.OnScroll(data);
+                    }
+                });
                 return true;
             case "device":
                 Host.ConnectDevice(int.Parse(words[1]), new Vector3(Number(words[2]), Number(words[3]), Number(words[4])));
@@ -102,8 +105,8 @@ public static class Program
                 // The path may hold spaces: it ends before the first Component.member word.
                 int member = Array.FindIndex(words, 1, w => Regex.IsMatch(w, @"^\w+\.\w+$"));
                 string path = string.Join(" ", words.Take(member));
-                Invoke(Find(path), words[member], string.Join(" ", words.Skip(member + 1)));
-                Frames(1);
+                GameObject target = Find(path);
+                Engine.Frame(() => Invoke(target, words[member], string.Join(" ", words.Skip(member + 1))));
                 return true;
         }
     }
@@ -114,12 +117,12 @@ public static class Program
             Engine.Frame();
     }
 
-    static void Hold(int n, KeyCode[] keys, bool[] buttons, float dx, float dy)
+    static void Hold(int n, KeyCode[] keys, bool[] buttons, float dx, float dy, Action uiEvent = null)
     {
         for (int i = 0; i < n && !Engine.QuitRequested; i++)
         {
             Input.SetFrameInput(keys, buttons, dx, dy);
-            Frames(1);
+            Engine.Frame(i == 0 ? uiEvent : null);
         }
         Input.SetFrameInput(new KeyCode[0], null, 0, 0);
     }

@@ -71,7 +71,8 @@ namespace UnityEngine
             loading = false;
         }
 
-        public static void Frame()
+        /// <summary>Runs one frame; a UI event from the host runs after Start, as the event system's update would.</summary>
+        public static void Frame(Action uiEvent = null)
         {
             inFrame = true;
             frameCount++;
@@ -81,6 +82,9 @@ namespace UnityEngine
                     b.started = true;
                     Call(b, "Start");
                 }
+            try { uiEvent?.Invoke(); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            catch (Exception e) { Debug.LogException(e); }
             RunMessage("Update");
             foreach (var co in coroutines.ToArray())
             {
