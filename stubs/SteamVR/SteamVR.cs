@@ -47,7 +47,6 @@ namespace Valve.VR
     {
         public class Event<T0, T1> : UnityEvent<T0, T1>
         {
-            public void Listen(UnityAction<T0, T1> action) => AddListener(action);
             public void Send(T0 arg0, T1 arg1) => Invoke(arg0, arg1);
         }
 

@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         internal Dictionary<HumanBodyBones, string> boneNames = new Dictionary<HumanBodyBones, string>();
         public bool isHuman => boneNames.Count > 0;
-        public bool isValid => true;
     }
 
     public struct HumanBone
@@ -88,7 +87,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
 
         internal void RunStateIK()

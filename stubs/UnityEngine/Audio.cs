@@ -34,13 +34,6 @@ namespace UnityEngine
             Array.Copy(samples, 0, data, offsetSamples * channels, Math.Min(samples.Length, data.Length - offsetSamples * channels));
             return true;
         }
-
-        /// <summary>Reads interleaved samples starting at sample offsetSamples.</summary>
-        public bool GetData(float[] samples, int offsetSamples)
-        {
-            Array.Copy(data, offsetSamples * channels, samples, 0, Math.Min(samples.Length, data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     public class AudioSource : MonoBehaviour
@@ -96,7 +89,6 @@ namespace UnityEngine
         readonly byte[] bytes;
 
         public string error { get; }
-        public bool isDone => true;
         public override bool keepWaiting => false;
 
         public WWW(string url)

@@ -9,7 +9,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
         public static void LogException(Exception e) => Console.Error.WriteLine(e);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
@@ -84,7 +83,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !previous.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && previous.Contains(key);
         public static bool GetMouseButton(int button) => buttons[button];
-        public static bool GetMouseButtonDown(int button) => buttons[button] && !previousButtons[button];
         public static bool GetMouseButtonUp(int button) => !buttons[button] && previousButtons[button];
 
         public static float GetAxis(string axisName) => axisName switch
@@ -95,7 +93,7 @@ namespace UnityEngine
         };
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
+    public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
 
     public class Event
     {

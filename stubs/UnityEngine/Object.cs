@@ -231,12 +231,5 @@ namespace UnityEngine
             Engine.Step(co);
             return co;
         }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines.Where(c => c.owner == this)) co.done = true;
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -103,9 +103,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[0];
-        public int positionCount => positions.Length;
         public void SetPositions(Vector3[] points) => positions = (Vector3[])points.Clone();
-        public Vector3 GetPosition(int index) => positions[index];
         public override string ToString() => "LineRenderer(enabled " + enabled + ", " + string.Join(" ", positions) + ")";
     }
 
@@ -127,7 +125,6 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void Apply() { }
     }
 

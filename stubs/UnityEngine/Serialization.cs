@@ -231,12 +231,6 @@ namespace UnityEngine
             return ReadObject(doc.RootElement, o);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            using var doc = JsonDocument.Parse(json);
-            ReadObject(doc.RootElement, objectToOverwrite);
-        }
-
         static object ReadObject(JsonElement e, object o)
         {
             foreach (var f in Serialization.SerializedFields(o.GetType()))

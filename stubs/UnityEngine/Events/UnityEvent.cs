@@ -17,7 +17,6 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate d) => listeners.Add(d);
         protected void Remove(Delegate d) => listeners.Remove(d);
-        public void RemoveAllListeners() => listeners.Clear();
 
         /// <summary>A call wired in the scene that ignores the event's arguments, as the Unity editor allows.</summary>
         public void AddVoidPersistentListener(UnityAction call) => listeners.Add(call);
