@@ -75,6 +75,13 @@ public static class Scenes
         return t;
     }
 
+    /// <summary>Sets a private [SerializeField] field, as the scene file would.</summary>
+    static void SetSerialized(Component component, string field, object value)
+    {
+        component.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(component, value);
+    }
+
     static Material Material(string name)
     {
         return new Material { name = name };
@@ -373,9 +380,7 @@ public static class Scenes
         delay.onValueChanged.AddListener(delay.gameObject.AddComponent<InputFieldPositive>().Validate);
 
         GameObject motionPanel = Panel("MotionPanel", panels);
-        motionPanel.AddComponent<InteractPanel>();
-        typeof(InteractPanel).GetField("interactable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(motionPanel.GetComponent<InteractPanel>(), true);
+        SetSerialized(motionPanel.AddComponent<InteractPanel>(), "interactable", true);
         Button("Record", motionPanel, motion.StartRecording);
         Button("StopRecord", motionPanel, motion.StopRecording);
         Button("Play", motionPanel, motion.StartPlayback);
@@ -450,7 +455,6 @@ public static class Scenes
         loupe.AddComponent<Loupe>();
         loupe.AddComponent<MeshRenderer>();
         GetPixelsExample pixels = loupe.AddComponent<GetPixelsExample>();
-        typeof(GetPixelsExample).GetField("uddTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(pixels, loupe.GetComponent<uDesktopDuplication.Texture>());
+        SetSerialized(pixels, "uddTexture", loupe.GetComponent<uDesktopDuplication.Texture>());
     }
 }
