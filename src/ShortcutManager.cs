@@ -469,7 +469,11 @@ public class ShortcutManager : MonoBehaviour
 
 		public override void OnInactive()
 		{
-			if(changeTime == 0.0f)
+			if(rate == 0.0f)
+			{
+				return;
+			}
+			else if(changeTime == 0.0f)
 			{
 				rate = 0.0f;
 			}

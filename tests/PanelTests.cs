@@ -84,13 +84,16 @@ public class PanelTests : ProgramTest
     public void AnExpressionSliderSetsItsClipOnTheMeshes()
     {
         StartTracking();
-        string first = Panels + "ExpressionPanel/Container/0/";
+        string smile = Panels + "ExpressionPanel/Container/2/";
         Assert.Equal(3, Find(Panels + "ExpressionPanel/Container").transform.childCount);
-        Assert.Equal("A", Get<Text>(first + "Text").text);
-        Run(first + "Slider Slider.value 0.5");
+        Assert.Equal("Smile", Get<Text>(smile + "Text").text);
+        Run(smile + "Slider Slider.value 0.6");
+        Run("wait 2");
 
-        Assert.Equal(0.5f, Get<VRMBlendShapeProxy>("avatar").GetValue(new BlendShapeKey(BlendShapePreset.A)));
-        Assert.Equal(50f, Get<SkinnedMeshRenderer>("avatar/Hips/Spine/Chest/Neck/Head/Face").GetBlendShapeWeight(0));
+        Assert.Equal(0.6f, Get<Slider>(smile + "Slider").value);
+        Assert.Equal(0.6f, Get<VRMBlendShapeProxy>("avatar").GetValue(new BlendShapeKey("Smile")));
+        Assert.Equal(30f, Get<SkinnedMeshRenderer>("avatar/Hips/Spine/Chest/Neck/Head/Face").GetBlendShapeWeight(2), 3);
+        Assert.Equal(60f, Get<SkinnedMeshRenderer>("avatar/Body").GetBlendShapeWeight(0), 3);
         Assert.Equal("", errors.ToString());
     }
 
