@@ -32,8 +32,6 @@ public static class Program
     {
         Engine.Reset();
         Host.Reset();
-        LoadAvatar.avatarFilePath = null;
-        LoadAvatar.avatarIk = null;
         Scenes.Register();
         SceneManager.LoadScene("Startup");
     }
@@ -97,6 +95,10 @@ public static class Program
             case "device":
                 Host.ConnectDevice(int.Parse(words[1]), new Vector3(Number(words[2]), Number(words[3]), Number(words[4])));
                 Frames(1);
+                return true;
+            case "bundle":
+                if (words[1] == "avatar") Scenes.BundleAvatar(words[2]);
+                else Scenes.BundleScene(words[2]);
                 return true;
             case "grab":
                 Host.Grab(words[1], Find(words[2]), Count(words, 3));
@@ -184,6 +186,7 @@ public static class Program
         if (type == typeof(string)) return text;
         if (type == typeof(GameObject)) return Find(text);
         if (typeof(Component).IsAssignableFrom(type)) return Find(text).GetComponent(type);
+        if (typeof(ScriptableObject).IsAssignableFrom(type)) return JsonUtility.FromJson(File.ReadAllText(text), type);
         if (type.IsEnum) return Enum.Parse(type, text);
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }

@@ -204,7 +204,8 @@ public static class Scenes
         GameObject lipSyncObject = Obj("LipSync");
         AudioSource lipSyncSource = lipSyncObject.AddComponent<AudioSource>();
         lipSyncObject.AddComponent<OVRLipSyncContextCanned>();
-        lipSyncObject.AddComponent<OVRLipSyncMicInput>();
+        // The microphone is off until the configuration turns it on.
+        lipSyncObject.AddComponent<OVRLipSyncMicInput>().enabled = false;
         ExpressionLipSync lipSync = lipSyncObject.AddComponent<ExpressionLipSync>();
         string[] visemes = { "sil", "PP", "FF", "TH", "DD", "kk", "CH", "SS", "nn", "RR", "aa", "E", "ih", "oh", "ou" };
         lipSync.defaultVisemes = visemes.Select(v => new BlendShapeKey(v)).ToArray();
@@ -232,6 +233,59 @@ public static class Scenes
         foreach (ReferenceType type in System.Enum.GetValues(typeof(ReferenceType)))
             if (type != ReferenceType.None) Add<ReferencePoint>(type.ToString(), referenceRoot).type = type;
         calibrator.referenceRootPrefab = referenceRoot;
+    }
+
+    /// <summary>
+    /// The editor's build step: a bundle at this path holding an avatar made for this program: humanoid
+    /// Animator, a Face mesh, ExpressionInfo (Joy: 0, 80, -5; A: 100), LipSyncInfo (only "aa" named),
+    /// IKTwist on both forearms, EyeTrack.
+    /// </summary>
+    public static void BundleAvatar(string path)
+    {
+        GameObject holder = Obj("Bundle", null, false);
+        Object.DontDestroyOnLoad(holder);
+        GameObject root = Obj("BundleAvatar", holder);
+        var human = new List<HumanBone>();
+        Transform Bone(string name, Transform parent, float x, float y, float z)
+        {
+            Transform t = Obj(name, parent.gameObject).transform;
+            t.localPosition = new Vector3(x, y, z);
+            human.Add(new HumanBone { boneName = name, humanName = name });
+            return t;
+        }
+        Transform hips = Bone("Hips", root.transform, 0, 1, 0);
+        Transform chest = Bone("Chest", Bone("Spine", hips, 0, 0.1f, 0), 0, 0.15f, 0);
+        Transform head = Bone("Head", Bone("Neck", chest, 0, 0.2f, 0), 0, 0.1f, 0);
+        Bone("LeftEye", head, 0.03f, 0.08f, 0.05f);
+        Bone("RightEye", head, -0.03f, 0.08f, 0.05f);
+        foreach (var (side, s) in new[] { ("Left", 1f), ("Right", -1f) })
+        {
+            Transform lower = Bone(side + "LowerArm", Bone(side + "UpperArm", Bone(side + "Shoulder", chest, s * 0.05f, 0.15f, 0), s * 0.1f, 0, 0), s * 0.25f, 0, 0);
+            IKTwist twist = lower.gameObject.AddComponent<IKTwist>();
+            twist.targetBone = Bone(side + "Hand", lower, s * 0.25f, 0, 0);
+            twist.crossfade = 1;
+            twist.amount = 0.4f;
+            Transform foot = Bone(side + "Foot", Bone(side + "LowerLeg", Bone(side + "UpperLeg", hips, s * 0.1f, -0.05f, 0), 0, -0.45f, 0), 0, -0.45f, 0);
+            Bone(side + "Toes", foot, 0, -0.05f, 0.1f);
+        }
+        Animator animator = root.AddComponent<Animator>();
+        animator.avatar = AvatarBuilder.BuildHumanAvatar(root, new HumanDescription { human = human.ToArray() });
+        Mesh mesh = new Mesh();
+        foreach (string shape in new[] { "A", "Joy", "Angry" }) mesh.AddBlendShapeFrame(shape, 100, null, null, null);
+        Add<SkinnedMeshRenderer>("Face", root).sharedMesh = mesh;
+        root.AddComponent<ExpressionInfo>().expressions = new[] {
+            new BlendExpression { name = "Joy", morphArrays = new[] { new MotionManager.BlendshapeData("Face", new[] { 0f, 80f, -5f }) } },
+            new BlendExpression { name = "A", morphArrays = new[] { new MotionManager.BlendshapeData("Face", new[] { 100f, 0f, 0f }) } } };
+        root.AddComponent<LipSyncInfo>().blendshapeExpression[10] = "A";
+        root.AddComponent<EyeTrack>();
+        AssetBundle.Register(path, new Dictionary<string, Object> { ["assets/bundleavatar.prefab"] = root });
+    }
+
+    /// <summary>The editor's build step: a bundle at this path whose first scene holds one object, Room.</summary>
+    public static void BundleScene(string path)
+    {
+        Engine.RegisterScene("Room", () => Obj("Room"));
+        AssetBundle.Register(path, null, "Room");
     }
 
     static GameObject TrackedObject(string name, GameObject rig)

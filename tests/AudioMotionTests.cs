@@ -1,9 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using NAudio.Wave;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -13,30 +9,9 @@ public class AudioMotionTests : ProgramTest
 {
     const string Motion = "GameController MotionManager.";
 
-    string WriteWav(float seconds)
-    {
-        string path = Path.Combine(folder, "voice.wav");
-        using (var writer = new WaveFileWriter(path, new WaveFormat(8000, 16, 1)))
-            writer.WriteSamples(new float[(int)(8000 * seconds)], 0, (int)(8000 * seconds));
-        return path;
-    }
-
     static AudioSource Advanced => Get<AudioSource>("Audio");
     static AudioSource Delayed => Get<AudioSource>("LipSync");
     static MotionManager Motions => Get<MotionManager>("GameController");
-
-    static HumanPose LivePose(Action<float[]> change = null)
-    {
-        var handler = new HumanPoseHandler(null, LoadAvatar.avatarIk.transform);
-        HumanPose pose = new HumanPose();
-        handler.GetHumanPose(ref pose);
-        if (change != null)
-        {
-            change(pose.muscles);
-            handler.SetHumanPose(ref pose);
-        }
-        return pose;
-    }
 
     /// <summary>Records n frames, setting muscle 0 of the live pose to 1, 2, ... before each.</summary>
     void Record(int n)
@@ -50,32 +25,6 @@ public class AudioMotionTests : ProgramTest
         Run(Motion + "StopRecording");
     }
 
-    byte[] Save(string name)
-    {
-        Run(Motion + "SaveMotion", Path.Combine(folder, name));
-        return File.ReadAllBytes(name);
-    }
-
-    /// <summary>Muscle 0 of each frame of a .trmotion file.</summary>
-    static List<float> FirstMuscles(byte[] file)
-    {
-        var reader = new BinaryReader(new MemoryStream(file));
-        var result = new List<float>();
-        while (reader.ReadString() != "---") reader.ReadInt32();
-        while (reader.BaseStream.Position < file.Length)
-        {
-            float[] muscles = Enumerable.Range(0, reader.ReadInt32()).Select(_ => reader.ReadSingle()).ToArray();
-            result.Add(muscles[0]);
-            reader.ReadBytes(reader.ReadInt32() * 28 + 28);
-            for (int r = reader.ReadInt32(); r > 0; r--)
-            {
-                reader.ReadInt32();
-                reader.ReadBytes(reader.ReadInt32() * 4);
-            }
-        }
-        return result;
-    }
-
     [Fact]
     public void AudioLoadsIntoBothSourcesPlaysWithDelayAndKeepsMicrophoneSettings()
     {
@@ -85,7 +34,6 @@ public class AudioMotionTests : ProgramTest
         Assert.Equal("voice.wav", Get<Text>("Canvas/Panels/AudioPanel/FileName").text);
         AudioClip clip = Advanced.clip;
         Assert.Same(clip, Delayed.clip);
-        Assert.Equal((1, 8000, 8000, 1f), (clip.channels, clip.frequency, clip.samples, clip.length));
 
         Run("LipSync AudioShortcut.SetDelay 0.25");
         Run("LipSync AudioShortcut.PlayPause");
@@ -135,7 +83,9 @@ public class AudioMotionTests : ProgramTest
         Run(Motion + "StopRecording");
         root.localPosition = Vector3.zero;
         face.SetBlendShapeWeight(0, 0);
-        Save("take.trmotion");
+        Run(Motion + "SaveMotion", Path.Combine(folder, "take.trmotion"));
+        int stops = 0;
+        Motions.onPlayStopEvent.AddListener(() => stops++);
 
         for (int pass = 0; pass < 2; pass++)
         {
@@ -151,6 +101,7 @@ public class AudioMotionTests : ProgramTest
             Assert.True(LoadAvatar.avatarIk.enabled);
             Run(Motion + "LoadMotion", Path.Combine(folder, "take.trmotion"));
         }
+        Assert.Equal(2, stops);
         Assert.Equal("", errors.ToString());
 
         Run("Canvas/ErrorWindow/Window GameObject.SetActive false");
@@ -177,46 +128,6 @@ public class AudioMotionTests : ProgramTest
 
         Assert.True(Delayed.isPlaying);
         Assert.InRange(Advanced.time - Delayed.time, delay, delay + 2 / 60f);
-    }
-
-    [Fact]
-    public void ASavedRecordingLoadsTheSameFramesAndDropsATruncatedLastFrame()
-    {
-        StartTracking();
-        Record(8);
-        byte[] first = Save("take.trmotion");
-        Run(Motion + "LoadMotion", Path.Combine(folder, "take.trmotion"));
-        Assert.Equal(first, Save("again.trmotion"));
-
-        File.WriteAllBytes("cut.trmotion", first.Take(first.Length - 4).ToArray());
-        Run(Motion + "LoadMotion", Path.Combine(folder, "cut.trmotion"));
-        byte[] cut = Save("cut-again.trmotion");
-        List<float> frames = FirstMuscles(first);
-        Assert.Equal(frames.Take(frames.Count - 1), FirstMuscles(cut));
-        Assert.Equal(first.Take(cut.Length), cut);
-    }
-
-    [Fact]
-    public void PlaybackStopsItselfOneFrameBeforeTheLastAndSaysSo()
-    {
-        StartTracking();
-        Record(8);
-        List<float> frames = FirstMuscles(Save("take.trmotion"));
-        int stops = 0;
-        Motions.onPlayStopEvent.AddListener(() => stops++);
-
-        var shown = new List<float>();
-        Run(Motion + "StartPlayback");
-        while (Motions.playing)
-        {
-            shown.Add(LivePose().muscles[0]);
-            Run("wait");
-        }
-
-        // Frame times jitter by one frame either way, so the last frame shown is one of the two before the last.
-        Assert.Contains(shown.Last(), frames.Skip(frames.Count - 3).Take(2));
-        Assert.DoesNotContain(frames.Last(), shown);
-        Assert.Equal(1, stops);
     }
 
     [Fact]

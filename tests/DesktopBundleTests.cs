@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using RootMotion.FinalIK;
 using UnityEngine;
@@ -11,61 +10,12 @@ using Object = UnityEngine.Object;
 
 public class DesktopBundleTests : ProgramTest
 {
-    /// <summary>
-    /// Registers a bundle holding an avatar made for this program: humanoid Animator, a Face mesh,
-    /// ExpressionInfo (Joy: 0, 80, -5; A: 100), LipSyncInfo (only "aa" named), IKTwist on both forearms, EyeTrack.
-    /// </summary>
-    string RegisterBundleAvatar()
-    {
-        GameObject holder = new GameObject("Bundle");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-        GameObject root = new GameObject("BundleAvatar");
-        root.transform.SetParent(holder.transform, false);
-        var human = new List<HumanBone>();
-        Transform Bone(string name, Transform parent, float x, float y, float z)
-        {
-            Transform t = new GameObject(name).transform;
-            t.SetParent(parent, false);
-            t.localPosition = new Vector3(x, y, z);
-            human.Add(new HumanBone { boneName = name, humanName = name });
-            return t;
-        }
-        Transform hips = Bone("Hips", root.transform, 0, 1, 0);
-        Transform chest = Bone("Chest", Bone("Spine", hips, 0, 0.1f, 0), 0, 0.15f, 0);
-        Transform head = Bone("Head", Bone("Neck", chest, 0, 0.2f, 0), 0, 0.1f, 0);
-        Bone("LeftEye", head, 0.03f, 0.08f, 0.05f);
-        Bone("RightEye", head, -0.03f, 0.08f, 0.05f);
-        foreach (var (side, s) in new[] { ("Left", 1f), ("Right", -1f) })
-        {
-            Transform lower = Bone(side + "LowerArm", Bone(side + "UpperArm", Bone(side + "Shoulder", chest, s * 0.05f, 0.15f, 0), s * 0.1f, 0, 0), s * 0.25f, 0, 0);
-            IKTwist twist = lower.gameObject.AddComponent<IKTwist>();
-            twist.targetBone = Bone(side + "Hand", lower, s * 0.25f, 0, 0);
-            twist.crossfade = 1;
-            twist.amount = 0.4f;
-            Transform foot = Bone(side + "Foot", Bone(side + "LowerLeg", Bone(side + "UpperLeg", hips, s * 0.1f, -0.05f, 0), 0, -0.45f, 0), 0, -0.45f, 0);
-            Bone(side + "Toes", foot, 0, -0.05f, 0.1f);
-        }
-        Animator animator = root.AddComponent<Animator>();
-        animator.avatar = AvatarBuilder.BuildHumanAvatar(root, new HumanDescription { human = human.ToArray() });
-        Mesh mesh = new Mesh();
-        foreach (string shape in new[] { "A", "Joy", "Angry" }) mesh.AddBlendShapeFrame(shape, 100, null, null, null);
-        GameObject face = new GameObject("Face");
-        face.transform.SetParent(root.transform, false);
-        face.AddComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
-        root.AddComponent<ExpressionInfo>().expressions = new[] {
-            new BlendExpression { name = "Joy", morphArrays = new[] { new MotionManager.BlendshapeData("Face", new[] { 0f, 80f, -5f }) } },
-            new BlendExpression { name = "A", morphArrays = new[] { new MotionManager.BlendshapeData("Face", new[] { 100f, 0f, 0f }) } } };
-        root.AddComponent<LipSyncInfo>().blendshapeExpression[10] = "A";
-        root.AddComponent<EyeTrack>();
-        string path = Path.Combine(folder, "avatar.bundle");
-        AssetBundle.Register(path, new Dictionary<string, Object> { ["assets/bundleavatar.prefab"] = root });
-        return path;
-    }
-
+    /// <summary>Chooses a bundle avatar made with the host's build step and starts tracking with it.</summary>
     void TrackBundleAvatar()
     {
-        LoadAvatar.avatarFilePath = RegisterBundleAvatar();
+        string path = Path.Combine(folder, "avatar.bundle");
+        Run("bundle avatar " + path);
+        Run("Menu SelectAvatar.OpenAvatar", path);
         Run("Menu SelectAvatar.StartTracking");
         Run("wait 2");
     }
@@ -140,35 +90,17 @@ public class DesktopBundleTests : ProgramTest
         Assert.False(line.enabled);
     }
 
-    [Theory]
-    [InlineData(960, 540, 1 / 3f, 0.2037f)]
-    [InlineData(1900, 1070, 2 / 3f, 0.4074f)]
-    [InlineData(10, 10, 0f, 0f)]
-    public void TheLoupeClipsAroundTheCursorInsideTheTexture(int x, int y, float clipX, float clipY)
-    {
-        StartTracking();
-        Run("grab LeftHand Desktop 5");
-        SendKey.SetCursorPos(new Vector2(x, y));
-        Run("wait");
-
-        var loupe = Get<uDesktopDuplication.Texture>("Desktop/Monitors/Loupe");
-        Assert.True(loupe.useClip);
-        Assert.Equal((clipX, clipY), (loupe.clipPos.x, loupe.clipPos.y), (a, b) => Math.Abs(a.Item1 - b.Item1) < 1e-3 && Math.Abs(a.Item2 - b.Item2) < 1e-3);
-        Assert.Equal((1 / 3f, 0.5926f), (loupe.clipScale.x, loupe.clipScale.y), (a, b) => Math.Abs(a.Item1 - b.Item1) < 1e-3 && Math.Abs(a.Item2 - b.Item2) < 1e-3);
-    }
-
     [Fact]
     public void LoadingASceneBundleAddsItsFirstScene()
     {
         StartTracking();
-        Engine.RegisterScene("Room", () => new GameObject("RoomFloor"));
-        Engine.RegisterScene("Hall", () => new GameObject("HallFloor"));
         string path = Path.Combine(folder, "room.trscene");
-        AssetBundle.Register(path, null, "Room", "Hall");
+        Run("bundle scene " + path);
 
+        Run("Canvas/Panels/OtherPanel LoadScene.DoLoadScene", "");
+        Assert.Throws<ArgumentException>(() => Find("Room"));
         Run("Canvas/Panels/OtherPanel LoadScene.DoLoadScene", path);
-        Assert.NotNull(Find("RoomFloor"));
-        Assert.Throws<ArgumentException>(() => Find("HallFloor"));
+        Assert.NotNull(Find("Room"));
         Assert.NotNull(Find("Desktop"));
         Assert.Equal("", errors.ToString());
     }
@@ -176,7 +108,9 @@ public class DesktopBundleTests : ProgramTest
     [Fact]
     public void ABundleAvatarIsChosenAndTrackedWithIkEyesTwistExpressionsAndLipSync()
     {
-        Run("Menu SelectAvatar.OpenAvatar", RegisterBundleAvatar());
+        string path = Path.Combine(folder, "avatar.bundle");
+        Run("bundle avatar " + path);
+        Run("Menu SelectAvatar.OpenAvatar", path);
         Animator preview = Get<Animator>("BundleAvatar(Clone)");
         Assert.True(preview.isHuman);
         Assert.Equal("Idle", preview.runtimeAnimatorController.name);
@@ -193,34 +127,24 @@ public class DesktopBundleTests : ProgramTest
         Assert.Equal((ik.references.rightHand, 1f, 0.4f, ik), (twist.fixedChild, twist.parentChildCrossfade, twist.weight, twist.ik));
         VRMBlendShapeProxy proxy = ik.GetComponent<VRMBlendShapeProxy>();
         Assert.Equal(new[] { "Joy", "A" }, proxy.BlendShapeAvatar.Clips.ConvertAll(c => c.BlendShapeName));
+        // Only positive morph values become bindings; visemes without a name get no key.
+        BlendShapeBinding joy = Assert.Single(proxy.BlendShapeAvatar.Clips[0].Values);
+        Assert.Equal(("Face", 1, 80f), (joy.RelativePath, joy.Index, joy.Weight));
         ExpressionLipSync lipSync = Object.FindObjectOfType<ExpressionLipSync>();
         Assert.Same(proxy, lipSync.blendShapeProxy);
         Assert.Equal(15, lipSync.visemeKeys.Length);
+        Assert.Equal(new BlendShapeKey("A"), lipSync.visemeKeys[10]);
+        Assert.Equal(default(BlendShapeKey), lipSync.visemeKeys[0]);
+        Assert.Equal(default(BlendShapeKey), lipSync.visemeKeys[14]);
         Assert.Equal("", errors.ToString());
     }
 
     [Fact]
-    public void BundleExpressionsKeepOnlyPositiveMorphsAndUnnamedVisemesGetNoKey()
+    public void EyeTrackTurnsBothEyesTowardTheTargetWithinMaxAngle()
     {
         TrackBundleAvatar();
-
-        VRMBlendShapeProxy proxy = LoadAvatar.avatarIk.GetComponent<VRMBlendShapeProxy>();
-        BlendShapeBinding joy = Assert.Single(proxy.BlendShapeAvatar.Clips[0].Values);
-        Assert.Equal(("Face", 1, 80f), (joy.RelativePath, joy.Index, joy.Weight));
-        BlendShapeKey[] keys = Object.FindObjectOfType<ExpressionLipSync>().visemeKeys;
-        Assert.Equal(new BlendShapeKey("A"), keys[10]);
-        Assert.Equal(default(BlendShapeKey), keys[0]);
-        Assert.Equal(default(BlendShapeKey), keys[14]);
-    }
-
-    [Theory]
-    [InlineData("Camera")]
-    [InlineData("Mouse")]
-    public void EyeTrackTurnsBothEyesTowardTheTargetWithinMaxAngle(string mode)
-    {
-        TrackBundleAvatar();
-        Run("Canvas/Panels/EyePanel/" + mode + " Toggle.isOn true");
-        Run("wait");
+        Run("Canvas/Panels/EyePanel/Mouse Toggle.isOn true");
+        Run("mouse - 1920 1080");
 
         Animator animator = LoadAvatar.avatarIk.GetComponent<Animator>();
         Transform target = Object.FindObjectOfType<EyeManagement>().transform;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using NAudio.Wave;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,9 @@ public abstract class ProgramTest : IDisposable
         Directory.SetCurrentDirectory(folder);
         Console.SetOut(output);
         Console.SetError(errors);
+        // Each test is a fresh start of the player, whose statics start empty.
+        LoadAvatar.avatarFilePath = null;
+        LoadAvatar.avatarIk = null;
         Program.Start();
     }
 
@@ -51,6 +55,29 @@ public abstract class ProgramTest : IDisposable
         string path = Path.Combine(folder, "avatar.vrm");
         TestAvatar.WriteVrm(path);
         return path;
+    }
+
+    /// <summary>A silent mono .wav of that length in the test folder.</summary>
+    protected string WriteWav(float seconds)
+    {
+        string path = Path.Combine(folder, "voice.wav");
+        using (var writer = new WaveFileWriter(path, new WaveFormat(8000, 16, 1)))
+            writer.WriteSamples(new float[(int)(8000 * seconds)], 0, (int)(8000 * seconds));
+        return path;
+    }
+
+    /// <summary>The avatar's human pose, after letting change write its muscles.</summary>
+    protected static HumanPose LivePose(Action<float[]> change = null)
+    {
+        var handler = new HumanPoseHandler(null, LoadAvatar.avatarIk.transform);
+        HumanPose pose = new HumanPose();
+        handler.GetHumanPose(ref pose);
+        if (change != null)
+        {
+            change(pose.muscles);
+            handler.SetHumanPose(ref pose);
+        }
+        return pose;
     }
 
     /// <summary>Chooses the test VRM in Startup and starts the Tracking scene with it.</summary>
