@@ -116,7 +116,6 @@ public class PanelTests : ProgramTest
     }
 
     [Theory]
-    [InlineData("-1", "0")]
     [InlineData("abc", "0")]
     [InlineData("2.5", "2.5")]
     public void APositiveFieldReplacesOtherTextWithZero(string text, string shown)

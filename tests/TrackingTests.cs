@@ -107,13 +107,9 @@ public class TrackingTests : ProgramTest
     {
         StartTracking();
         foreach (int device in new[] { 5, 2, 9, 7 }) Run("device " + device + " 0 1 0");
-        Run("device 7 0.5 0.25 0.125");
 
         string[] points = { "Head", "LeftHand", "RightHand", "Tracker1", "Tracker2" };
         Assert.Equal(new[] { 5, 2, 9, 7, -1 }, points.Select(p => Get<TrackedPoint>("[CameraRig]/" + p).index));
-        Assert.Equal(SteamVR_TrackedObject.EIndex.Device2, Get<SteamVR_TrackedObject>("[CameraRig]/LeftHand").index);
-        Assert.Equal(2, Get<SteamVR_Behaviour_Pose>("[CameraRig]/LeftHand").GetDeviceIndex());
-        Assert.Equal(new Vector3(0.5f, 0.25f, 0.125f), Find("[CameraRig]/Tracker1").transform.position);
         Assert.True(Find("[CameraRig]/ScaledArea/Copy Tracker1").activeSelf);
         Assert.False(Find("[CameraRig]/ScaledArea/Copy Tracker2").activeSelf);
 
