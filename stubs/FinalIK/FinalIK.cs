@@ -54,11 +54,11 @@ namespace RootMotion.FinalIK
     {
         public class References
         {
-            public Transform root, pelvis, spine, chest, neck, head;
-            public Transform leftShoulder, leftUpperArm, leftForearm, leftHand;
-            public Transform rightShoulder, rightUpperArm, rightForearm, rightHand;
-            public Transform leftThigh, leftCalf, leftFoot, leftToes;
-            public Transform rightThigh, rightCalf, rightFoot, rightToes;
+            public Transform root, pelvis, chest, head;
+            public Transform leftForearm, leftHand;
+            public Transform rightForearm, rightHand;
+            public Transform leftCalf, leftFoot, leftToes;
+            public Transform rightCalf, rightFoot, rightToes;
         }
 
         public References references = new References();
@@ -72,23 +72,15 @@ namespace RootMotion.FinalIK
             if (animator == null) return;
             Transform Bone(HumanBodyBones b) => animator.GetBoneTransform(b);
             references.pelvis = Bone(HumanBodyBones.Hips);
-            references.spine = Bone(HumanBodyBones.Spine);
             references.chest = Bone(HumanBodyBones.Chest);
-            references.neck = Bone(HumanBodyBones.Neck);
             references.head = Bone(HumanBodyBones.Head);
-            references.leftShoulder = Bone(HumanBodyBones.LeftShoulder);
-            references.leftUpperArm = Bone(HumanBodyBones.LeftUpperArm);
             references.leftForearm = Bone(HumanBodyBones.LeftLowerArm);
             references.leftHand = Bone(HumanBodyBones.LeftHand);
-            references.rightShoulder = Bone(HumanBodyBones.RightShoulder);
-            references.rightUpperArm = Bone(HumanBodyBones.RightUpperArm);
             references.rightForearm = Bone(HumanBodyBones.RightLowerArm);
             references.rightHand = Bone(HumanBodyBones.RightHand);
-            references.leftThigh = Bone(HumanBodyBones.LeftUpperLeg);
             references.leftCalf = Bone(HumanBodyBones.LeftLowerLeg);
             references.leftFoot = Bone(HumanBodyBones.LeftFoot);
             references.leftToes = Bone(HumanBodyBones.LeftToes);
-            references.rightThigh = Bone(HumanBodyBones.RightUpperLeg);
             references.rightCalf = Bone(HumanBodyBones.RightLowerLeg);
             references.rightFoot = Bone(HumanBodyBones.RightFoot);
             references.rightToes = Bone(HumanBodyBones.RightToes);

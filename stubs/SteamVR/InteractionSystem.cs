@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Valve.VR.InteractionSystem
 {
-    public enum GrabTypes { None, Trigger, Pinch, Grip, Scripted }
+    public enum GrabTypes { None, Grip }
 
     public class EnumFlagsAttribute : Attribute { }
 
@@ -29,8 +29,7 @@ namespace Valve.VR.InteractionSystem
         [Flags]
         public enum AttachmentFlags
         {
-            SnapOnAttach = 1 << 0, DetachOthers = 1 << 1, DetachFromOtherHand = 1 << 2, ParentToHand = 1 << 3,
-            VelocityMovement = 1 << 4, TurnOnKinematic = 1 << 5, TurnOffGravity = 1 << 6, AllowSidegrade = 1 << 7
+            DetachFromOtherHand = 1 << 2, ParentToHand = 1 << 3, TurnOnKinematic = 1 << 5
         }
 
         struct Attachment

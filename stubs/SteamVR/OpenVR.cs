@@ -47,13 +47,6 @@ namespace Valve.VR
             public float x, y, z;
             public float rx, ry, rz;
             public float fov;
-            public float near, far;
-            public float sceneResolutionScale;
-            public float frameSkip;
-            public float nearOffset, farOffset;
-            public float hmdOffset;
-            public float r, g, b, a;
-            public bool disableStandardAssets;
         }
     }
 }

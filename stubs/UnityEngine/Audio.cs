@@ -10,7 +10,7 @@ using NVorbis;
 
 namespace UnityEngine
 {
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioDataLoadState { Loaded, Failed }
 
     public class AudioClip : Object
     {
@@ -88,14 +88,13 @@ namespace UnityEngine
         readonly string path;
         readonly byte[] bytes;
 
-        public string error { get; }
         public override bool keepWaiting => false;
 
         public WWW(string url)
         {
             path = url.StartsWith("file://") ? url.Substring("file://".Length) : url;
             try { bytes = File.ReadAllBytes(path); }
-            catch (Exception e) { error = e.Message; }
+            catch (Exception) { }
         }
 
         /// <summary>Decodes .wav or .ogg by the URL's extension; a clip that cannot be decoded has loadState Failed.</summary>

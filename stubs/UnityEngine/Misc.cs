@@ -34,7 +34,7 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -93,19 +93,19 @@ namespace UnityEngine
         };
     }
 
-    public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
+    public enum EventType { KeyDown = 4, Repaint = 7 }
 
     public class Event
     {
         public static Event current { get; internal set; }
         public EventType type;
         public KeyCode keyCode;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
+        public bool isKey => type == EventType.KeyDown;
     }
 
     public class GUIStyle { }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
     public static class Gizmos
     {

@@ -82,8 +82,6 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
@@ -93,7 +91,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -159,19 +156,15 @@ namespace UnityEngine
             return default;
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public static GameObject FindGameObjectWithTag(string tag) =>
             Engine.objects.FirstOrDefault(g => !g.destroyed && g.tag == tag && g.activeInHierarchy);
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value = null)
         {
             if (!activeInHierarchy) return;
             foreach (var b in GetComponents<MonoBehaviour>())
                 Engine.Call(b, methodName, value == null ? null : new[] { value });
         }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
     }
 
     public class Component : Object
@@ -180,17 +173,13 @@ namespace UnityEngine
         public GameObject gameObject => attached;
         public Transform transform => attached.transform;
         public override string name { get => attached.name; set => attached.name = value; }
-        public string tag { get => attached.tag; set => attached.tag = value; }
 
         public T GetComponent<T>() => attached.GetComponent<T>();
-        public Component GetComponent(Type type) => attached.GetComponent(type);
         public T[] GetComponents<T>() => attached.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => attached.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => attached.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => attached.GetComponentInParent<T>();
         public bool CompareTag(string t) => attached.tag == t;
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            attached.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component

@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Color color = Color.white;
         public Texture mainTexture;
         Dictionary<string, float> floats = new Dictionary<string, float>();
 
@@ -37,7 +36,6 @@ namespace UnityEngine
         public Material(Material source)
         {
             name = source.name;
-            color = source.color;
             mainTexture = source.mainTexture;
             floats = new Dictionary<string, float>(source.floats);
         }
@@ -107,30 +105,24 @@ namespace UnityEngine
         public override string ToString() => "LineRenderer(enabled " + enabled + ", " + string.Join(" ", positions) + ")";
     }
 
-    public enum TextureFormat { ARGB32 = 5, RGBA32 = 4, BGRA32 = 14 }
+    public enum TextureFormat { BGRA32 = 14 }
 
     public class Texture : Object
     {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
     }
 
     public class Texture2D : Texture
     {
-        Color32[] pixels;
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
-            pixels = new Color32[width * height];
         }
-        public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
+        public void SetPixels32(Color32[] colors) { }
         public void Apply() { }
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public RenderTexture(int width, int height, int depth) { }
     }
 
     public static class Graphics

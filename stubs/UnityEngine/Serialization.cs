@@ -175,13 +175,11 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             using var stream = new MemoryStream();
-            using (var w = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
+            using (var w = new Utf8JsonWriter(stream))
                 WriteObject(w, obj);
             return Encoding.UTF8.GetString(stream.ToArray());
         }

@@ -32,13 +32,10 @@ namespace VRM
 
         /// <summary>"" for an empty key (Unity's serializer leaves null strings as "").</summary>
         public string Name => m_name ?? "";
-        public BlendShapePreset Preset => m_preset;
 
         public bool Equals(BlendShapeKey other) => Name == other.Name && m_preset == other.m_preset;
         public override bool Equals(object obj) => obj is BlendShapeKey k && Equals(k);
         public override int GetHashCode() => HashCode.Combine(Name, m_preset);
-        public static bool operator ==(BlendShapeKey a, BlendShapeKey b) => a.Equals(b);
-        public static bool operator !=(BlendShapeKey a, BlendShapeKey b) => !a.Equals(b);
         public override string ToString() => Name;
     }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace VRM
 {
-    public enum UpdateType { None, Update, LateUpdate }
+    public enum UpdateType { Update, LateUpdate }
 
     public class VRMLookAtHead : MonoBehaviour
     {
