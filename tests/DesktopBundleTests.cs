@@ -10,14 +10,12 @@ using Object = UnityEngine.Object;
 
 public class DesktopBundleTests : ProgramTest
 {
-    /// <summary>Chooses a bundle avatar made with the host's build step and starts tracking with it.</summary>
-    void TrackBundleAvatar()
+    /// <summary>Builds a bundle avatar with the host's build step; its path.</summary>
+    string BundleAvatar()
     {
         string path = Path.Combine(folder, "avatar.bundle");
         Run("bundle avatar " + path);
-        Run("Menu SelectAvatar.OpenAvatar", path);
-        Run("Menu SelectAvatar.StartTracking");
-        Run("wait 2");
+        return path;
     }
 
     /// <summary>Shows the monitors, unlocks, and connects the head (device 0) and both controllers.</summary>
@@ -108,9 +106,7 @@ public class DesktopBundleTests : ProgramTest
     [Fact]
     public void ABundleAvatarIsChosenAndTrackedWithIkEyesTwistExpressionsAndLipSync()
     {
-        string path = Path.Combine(folder, "avatar.bundle");
-        Run("bundle avatar " + path);
-        Run("Menu SelectAvatar.OpenAvatar", path);
+        Run("Menu SelectAvatar.OpenAvatar", BundleAvatar());
         Animator preview = Get<Animator>("BundleAvatar(Clone)");
         Assert.True(preview.isHuman);
         Assert.Equal("Idle", preview.runtimeAnimatorController.name);
@@ -142,7 +138,7 @@ public class DesktopBundleTests : ProgramTest
     [Fact]
     public void EyeTrackTurnsBothEyesTowardTheTargetWithinMaxAngle()
     {
-        TrackBundleAvatar();
+        StartTracking(BundleAvatar());
         Run("Canvas/Panels/EyePanel/Mouse Toggle.isOn true");
         Run("mouse - 1920 1080");
 

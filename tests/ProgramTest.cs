@@ -80,10 +80,10 @@ public abstract class ProgramTest : IDisposable
         return pose;
     }
 
-    /// <summary>Chooses the test VRM in Startup and starts the Tracking scene with it.</summary>
-    protected void StartTracking()
+    /// <summary>Chooses the avatar file (the test VRM unless given) in Startup and starts the Tracking scene with it.</summary>
+    protected void StartTracking(string avatar = null)
     {
-        Run("Menu SelectAvatar.OpenAvatar", WriteVrm());
+        Run("Menu SelectAvatar.OpenAvatar", avatar ?? WriteVrm());
         Run("Menu SelectAvatar.StartTracking");
         Run("wait 2");
     }
