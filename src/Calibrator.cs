@@ -384,7 +384,8 @@ public class Calibrator : MonoBehaviour
     }
 
     /// <summary>
-    /// Waist and foot targets also turn off foot planting. Foot targets also turn off locomotion.
+    /// Waist and foot targets get full weight and turn off foot planting. Foot targets also turn off
+    /// locomotion.
     /// </summary>
     void SetTargetForType(Transform target, ReferenceType type)
     {
@@ -395,6 +396,8 @@ public class Calibrator : MonoBehaviour
                 break;
             case ReferenceType.Waist:
                 ik.solver.spine.pelvisTarget = target;
+                ik.solver.spine.pelvisPositionWeight = 1f;
+                ik.solver.spine.pelvisRotationWeight = 1f;
                 ik.solver.plantFeet = false;
                 break;
             case ReferenceType.LeftElbow:
@@ -508,6 +511,14 @@ public class Calibrator : MonoBehaviour
         foreach (var obj in targetList)
         {
             Destroy(obj);
+        }
+        targetList.Clear();
+
+        // The root controller goes with its targets; the next calibration adds a new one if needed.
+        VRIKRootController rootController = ik.GetComponent<VRIKRootController>();
+        if (rootController != null)
+        {
+            Destroy(rootController);
         }
 
         foreach (var refpoint in references)

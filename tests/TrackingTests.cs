@@ -63,6 +63,12 @@ public class TrackingTests : ProgramTest
         Assert.False(Get<VRMSpringBone>("avatar").enabled);
         Assert.Equal("TPose", Get<Animator>("avatar").runtimeAnimatorController.name);
         Assert.Equal("Calibrate", Get<Text>("Canvas/CalibrateButton/Text").text);
+        Assert.Null(LoadAvatar.avatarIk.GetComponent<VRIKRootController>());
+
+        // Calibrating again gives the waist tracker the pelvis at full weight, with one root controller.
+        Run("GameController Calibrator.Calibrate 0");
+        Assert.Equal((1f, 1f), (Solver.spine.pelvisPositionWeight, Solver.spine.pelvisRotationWeight));
+        Assert.Single(LoadAvatar.avatarIk.GetComponents<VRIKRootController>());
         Assert.Equal("", errors.ToString());
     }
 
