@@ -21,6 +21,11 @@ public class CopyTransform : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        SteamVR_Events.RenderModelLoaded.RemoveListener(new UnityAction<SteamVR_RenderModel, bool>(UpdateModel));
+    }
+
     private void Update()
     {
         // Subtracting the parent's offset places the copy at the original's position.

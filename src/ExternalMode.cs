@@ -22,6 +22,7 @@ public class ExternalMode : MonoBehaviour
     SteamVR_ExternalCamera.Config config;
     bool configChanged;
     FileSystemWatcher watcher;
+    readonly object configLock = new object();
 
     public void ActivateMode()
     {
@@ -51,10 +52,6 @@ public class ExternalMode : MonoBehaviour
 
     public void ReadConfig()
     {
-        // Set first so Update reapplies the config even if parsing throws, reusing the last good
-        // values.
-        configChanged = true;
-
         try
         {
             // values from external camera
@@ -140,6 +137,10 @@ public class ExternalMode : MonoBehaviour
             Debug.LogError(e.ToString());
         }
 
+        // Set once the new values are in, so Update applies them; even if parsing throws, Update
+        // reapplies the last good values.
+        configChanged = true;
+
         // The watcher is created once; later reloads come from it.
         if (watcher == null)
         {
@@ -152,24 +153,38 @@ public class ExternalMode : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs on a watcher thread, so it only updates fields and leaves transform changes to Update
-    /// on the main thread.
+    /// Runs on a watcher thread, so it only updates fields, under the lock Update takes to read
+    /// them, and leaves transform changes to Update on the main thread.
     /// </summary>
     private void OnChanged(object source, FileSystemEventArgs e)
     {
-        ReadConfig();
+        lock (configLock)
+        {
+            ReadConfig();
+        }
     }
 
     void Update()
     {
-        if (configChanged)
+        lock (configLock)
         {
-            Debug.Log("configChange");
-            configChanged = false;
-            transform.localPosition = new Vector3(config.x, config.y, config.z);
-            transform.localRotation = Quaternion.Euler(config.rx, config.ry, config.rz);
+            if (configChanged)
+            {
+                Debug.Log("configChange");
+                configChanged = false;
+                transform.localPosition = new Vector3(config.x, config.y, config.z);
+                transform.localRotation = Quaternion.Euler(config.rx, config.ry, config.rz);
 
-            thisCamera.fieldOfView = config.fov;
+                thisCamera.fieldOfView = config.fov;
+            }
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (watcher != null)
+        {
+            watcher.Dispose();
         }
     }
 }

@@ -183,6 +183,7 @@ namespace UnityEngine
                 {
                     foreach (var c in t.gameObject.components.ToArray())
                     {
+                        if (c is Behaviour b && b.awoken) Call(b, "OnDestroy");
                         c.destroyed = true;
                     }
                     t.gameObject.destroyed = true;
@@ -192,6 +193,7 @@ namespace UnityEngine
             else if (o is Component c)
             {
                 Deactivate(c);
+                if (c is Behaviour b && b.awoken) Call(b, "OnDestroy");
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
