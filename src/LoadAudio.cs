@@ -27,7 +27,7 @@ public class LoadAudio : MonoBehaviour
         {
             // Unity loads wav and ogg directly; anything else, in practice mp3, is decoded through
             // NAudio.
-            if (path.EndsWith("wav") || path.EndsWith("ogg"))
+            if (path.ToLower().EndsWith("wav") || path.ToLower().EndsWith("ogg"))
             {
                 StartCoroutine(LoadingAudioWWW(path));
             }
@@ -92,9 +92,16 @@ public class LoadAudio : MonoBehaviour
             t.Start();
             yield return new WaitUntil(() => t.IsCompleted);
 
-            // The length passed is the total float count across all channels.
+            // A failed decode is reported as an error instead of becoming a silent clip.
+            if (t.IsFaulted)
+            {
+                CompleteLoading(null);
+                yield break;
+            }
+
+            // The length passed is the sample count of one channel.
             clip = AudioClip.Create(Path.GetFileName(fileName),
-                buffer.Length,
+                buffer.Length / sampleProvider.WaveFormat.Channels,
                 sampleProvider.WaveFormat.Channels,
                 sampleProvider.WaveFormat.SampleRate,
                 false);

@@ -58,6 +58,10 @@ public class AudioMotionTests : ProgramTest
         OVRLipSyncMicInput mic = Get<OVRLipSyncMicInput>("LipSync");
         Assert.True(mic.enabled);
         Assert.Equal(40f, mic.Sensitivity);
+        string upper = Path.Combine(folder, "VOICE.WAV");
+        File.Move(WriteWav(1), upper);
+        Run("Canvas/Panels/AudioPanel LoadAudio.LoadAudioFile", upper);
+        Assert.Equal("VOICE.WAV", Get<Text>("Canvas/Panels/AudioPanel/FileName").text);
         Assert.Equal("", errors.ToString());
 
         File.WriteAllText("bad.wav", "bad");
