@@ -34,11 +34,11 @@ public class LoadAvatar : MonoBehaviour
 
         var extension = Path.GetExtension(avatarFilePath);
 
-        if (extension.ToLower() == ".vrm")
+        if (extension != null && extension.ToLower() == ".vrm")
         { quit = LoadVRM(); }
-        else
+        else if (extension != null)
         { quit = LoadBundle(); }
-        // On any loading failure the app goes back to the Startup scene.
+        // Without a path, or on any loading failure, the app goes back to the Startup scene.
         if(quit)
         {
             SceneManager.LoadScene("Startup");
@@ -92,11 +92,11 @@ public class LoadAvatar : MonoBehaviour
         context.Load(avatarFilePath);
         GameObject avatarInstance = context.Root;
 
-        // Every renderer of the imported model is switched on so the avatar is visible.
-        Array.ForEach(context.Root.GetComponentsInChildren<Renderer>(), (r) => { r.enabled = true; });
-
         if (avatarInstance != null)
         {
+            // Every renderer of the imported model is switched on so the avatar is visible.
+            Array.ForEach(avatarInstance.GetComponentsInChildren<Renderer>(), (r) => { r.enabled = true; });
+
             GameObject vrm = avatarInstance;
             vrm.name = avatarInstance.name;
             AddIK(vrm);
@@ -156,6 +156,8 @@ public class LoadAvatar : MonoBehaviour
             string[] allAssetNames = bundle.GetAllAssetNames();
             // Only the first asset of the bundle is used as the avatar.
             GameObject parentAvatar = bundle.LoadAsset<GameObject>(allAssetNames[0]);
+            // The loaded asset stays; the bundle is released so the same file can be loaded again.
+            bundle.Unload(false);
 
             if (parentAvatar != null)
             {

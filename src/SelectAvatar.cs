@@ -51,7 +51,7 @@ public class SelectAvatar : MonoBehaviour
 		previewAvatar = null;
 
 		// Check if VRM
-		if (filename.EndsWith(".vrm"))
+		if (filename.ToLower().EndsWith(".vrm"))
 		{
 			// Load VRM
 			LoadVRM();
@@ -62,8 +62,10 @@ public class SelectAvatar : MonoBehaviour
 			LoadBundle();
 		}
 
-		// Enable tracking button
-		startButton.interactable = true;
+		// Enable tracking button, only when an avatar was loaded
+		startButton.interactable = previewAvatar != null;
+		if (previewAvatar == null)
+			return;
 		
 		// Reset animator
 		previewAvatar.GetComponent<Animator>().runtimeAnimatorController = idleController;

@@ -28,6 +28,20 @@ public class StartupTests : ProgramTest
     }
 
     [Fact]
+    public void AnUpperCaseVrmIsPreviewedAndAPathThatDoesNotLoadDisablesStart()
+    {
+        string upper = Path.Combine(folder, "AVATAR.VRM");
+        File.Move(WriteVrm(), upper);
+        Run("Menu SelectAvatar.OpenAvatar", upper);
+        Assert.Equal("Test Avatar", Get<Text>("Menu/Info/Title").text);
+        Assert.Equal("Idle", Get<Animator>("AVATAR").runtimeAnimatorController.name);
+
+        Run("Menu SelectAvatar.OpenAvatar", Path.Combine(folder, "missing.avatar"));
+        Assert.False(Get<Button>("Menu/Start").interactable);
+        Assert.Equal("", errors.ToString());
+    }
+
+    [Fact]
     public void AnEmptyAnswerChangesNothing()
     {
         Run("Menu SelectAvatar.OpenAvatar", "");
