@@ -41,9 +41,10 @@ public class EyeManagement : MonoBehaviour
         transform.parent.parent = LoadAvatar.avatarIk.references.head;
         Animator l = LoadAvatar.avatarIk.GetComponent<Animator>();
 
-        //Set the position to be right above the point between the eyes.
-        transform.parent.position = (l.GetBoneTransform(HumanBodyBones.LeftEye).position + l.GetBoneTransform(HumanBodyBones.RightEye).position) / 2
-                                     + Vector3.forward;
+        //Set the position to be right above the point between the eyes, when the avatar has them.
+        if (l.GetBoneTransform(HumanBodyBones.LeftEye) != null && l.GetBoneTransform(HumanBodyBones.RightEye) != null)
+            transform.parent.position = (l.GetBoneTransform(HumanBodyBones.LeftEye).position + l.GetBoneTransform(HumanBodyBones.RightEye).position) / 2
+                                         + Vector3.forward;
 
 
     }

@@ -33,6 +33,12 @@ public class EyeTrack : MonoBehaviour
             eye1 = a.GetBoneTransform(HumanBodyBones.LeftEye);
             eye2 = a.GetBoneTransform(HumanBodyBones.RightEye);
         }
+        // Without both eye bones there is nothing to turn.
+        if (eye1 == null || eye2 == null)
+        {
+            enabled = false;
+            return;
+        }
 
         // Rest rotations are taken in Start, so the avatar must be in its neutral pose then.
         baseRotation1 = eye1.rotation;

@@ -25,10 +25,11 @@ public class GrabInteract : MonoBehaviour
     // Trigger release case
     protected virtual void HandAttachedUpdate(Hand hand)
     {
-        // Undoes the scale the hand hierarchy adds, keeping the object's world size at 1.
+        // Undoes the scale the hand hierarchy adds, keeping the object's world size at 1. The lossy
+        // scale includes the object's own, so dividing its local scale by it leaves that out.
         if (enforceScale)
         {
-            transform.localScale = Vector3.one / SteamVR_Utils.GetLossyScale(transform);
+            transform.localScale = transform.localScale / SteamVR_Utils.GetLossyScale(transform);
         }
 
         if (hand.IsGrabEnding(this.gameObject))

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using RootMotion.FinalIK;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Valve.VR;
 using VRM;
@@ -55,6 +57,13 @@ public class DesktopBundleTests : ProgramTest
         Run("grab LeftHand Desktop 5");
         Assert.False(Find("Desktop/Monitors").activeSelf);
         Assert.False(Find("Desktop/LockSwitch").activeSelf);
+
+        // Held in a hand under the rig scaled by 1.2, a desktop that enforces its scale keeps world size 1.
+        Run("Desktop GrabInteract.enforceScale true");
+        Run("[CameraRig]/HeightSlider LinearMapping.value 0.6");
+        Run("grab RightHand [CameraRig]/HeightSlider 3");
+        Run("grab LeftHand Desktop 4");
+        Assert.Equal(1f, Find("Desktop").transform.lossyScale.x, 4);
         Assert.Equal("", errors.ToString());
     }
 
@@ -100,6 +109,8 @@ public class DesktopBundleTests : ProgramTest
         Run("Canvas/Panels/OtherPanel LoadScene.DoLoadScene", path);
         Assert.NotNull(Find("Room"));
         Assert.NotNull(Find("Desktop"));
+        Run("Canvas/Panels/OtherPanel LoadScene.DoLoadScene", path);
+        Assert.Equal(2, Engine.RootObjects().Count(o => o.name == "Room"));
         Assert.Equal("", errors.ToString());
     }
 
@@ -132,6 +143,11 @@ public class DesktopBundleTests : ProgramTest
         Assert.Equal(new BlendShapeKey("A"), lipSync.visemeKeys[10]);
         Assert.Equal(default(BlendShapeKey), lipSync.visemeKeys[0]);
         Assert.Equal(default(BlendShapeKey), lipSync.visemeKeys[14]);
+
+        // The Tracking scene loaded again loads the same file again.
+        SceneManager.LoadScene("Tracking");
+        Run("wait 2");
+        Assert.Equal("BundleAvatar", LoadAvatar.avatarIk.name);
         Assert.Equal("", errors.ToString());
     }
 
@@ -151,6 +167,17 @@ public class DesktopBundleTests : ProgramTest
             Assert.Equal(turned, Quaternion.Angle(eye.localRotation, Quaternion.identity), 1);
             Assert.InRange(AngleBetween(eye.forward, toTarget), wanted - turned - 0.1f, wanted - turned + 2f);
         }
+        Assert.Equal("", errors.ToString());
+    }
+
+    [Fact]
+    public void EyeTrackWithoutEyeBonesTurnsItselfOff()
+    {
+        string path = BundleAvatar();
+        Find("Bundle/BundleAvatar/Hips/Spine/Chest/Neck/Head/LeftEye").name = "Eye";
+        StartTracking(path);
+
+        Assert.False(LoadAvatar.avatarIk.GetComponent<EyeTrack>().enabled);
         Assert.Equal("", errors.ToString());
     }
 }
