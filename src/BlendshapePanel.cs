@@ -5,7 +5,7 @@ public class BlendshapePanel : MonoBehaviour {
     public GameObject controllerPrefab;
     public Transform container;
 
-    List<BlendshapeController> controllers;
+    List<BlendshapeController> controllers = new List<BlendshapeController>();
 
     public List<BlendshapeController> GetAllControllers() {
         return controllers;
@@ -18,8 +18,7 @@ public class BlendshapePanel : MonoBehaviour {
     void Start() {
         GameObject gameController = GameObject.FindGameObjectWithTag("GameController");
         RootMotion.FinalIK.VRIK ik = gameController.GetComponent<Calibrator>().ik;
-        // With no avatar the list stays null, so GetAllControllers returns null and ResetSliders
-        // would throw.
+        // With no avatar the list stays empty.
         if (ik != null) {
             controllers = new List<BlendshapeController>();
             var skinnedMeshRenderers = ik.GetComponentsInChildren<SkinnedMeshRenderer>();

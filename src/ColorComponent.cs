@@ -35,16 +35,14 @@ public class ColorComponent : MonoBehaviour {
     }
 
     /// <summary>
-    /// An empty field is read as 0 and values over 255 clamp to 255, e.g. 300 shows 255. Only the
-    /// upper bound is checked, and non-numeric text makes int.Parse throw.
+    /// An empty, non-numeric or negative field is read as 0 and values over 255 clamp to 255, e.g.
+    /// 300 shows 255.
     /// </summary>
     public void ChangeField(string value) {
         int intValue;
-        if (value == string.Empty) {
+        if (value == string.Empty || !int.TryParse(value, out intValue) || intValue < 0) {
             field.text = "0";
             intValue = 0;
-        } else {
-            intValue = int.Parse(value);
         }
         if (intValue > 255) {
             intValue = 255;

@@ -168,6 +168,8 @@ public class GestureEdit : MonoBehaviour {
     public void DeleteGesture() {
         var activeToggle = container.ActiveToggles().GetEnumerator();
         activeToggle.MoveNext();
+        // Detached first: Destroy waits for the frame's end, and UpdateButtons counts the children now.
+        activeToggle.Current.transform.parent = null;
         Destroy(activeToggle.Current.gameObject);
         handPoseManager.DeleteGesture(currentlyEditedGesture);
         ResetForm();

@@ -27,7 +27,7 @@ public class TrackedPoint : MonoBehaviour
     {
         if (scaledObject != null)
         {
-            scaledObject.SetActive(true);
+            scaledObject.SetActive(index != -1);
         }
     }
 
