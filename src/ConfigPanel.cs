@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 public class ConfigPanel : MonoBehaviour {
@@ -8,8 +9,7 @@ public class ConfigPanel : MonoBehaviour {
     /// </summary>
     void Start () {
         ShowHidePanel[] panelsArray = transform.parent.GetComponentsInChildren<ShowHidePanel>(true);
-        allPanels = System.Linq.Enumerable.ToArray(
-            System.Linq.Enumerable.Select(panelsArray, x => x.gameObject));
+        allPanels = panelsArray.Select(x => x.gameObject).ToArray();
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using Valve.VR;
 
 public class CopyTransform : MonoBehaviour
@@ -12,7 +11,7 @@ public class CopyTransform : MonoBehaviour
     private void Start()
     {
         // Hears every render model load; UpdateModel keeps only those under original.
-        SteamVR_Events.RenderModelLoaded.AddListener(new UnityAction<SteamVR_RenderModel, bool>(UpdateModel));
+        SteamVR_Events.RenderModelLoaded.AddListener(UpdateModel);
         SteamVR_RenderModel renderModel = original.GetComponentInChildren<SteamVR_RenderModel>();
         // The model may have loaded before this script started, so copy it now.
         if (renderModel.renderModelName != null)
@@ -23,7 +22,7 @@ public class CopyTransform : MonoBehaviour
 
     private void OnDestroy()
     {
-        SteamVR_Events.RenderModelLoaded.RemoveListener(new UnityAction<SteamVR_RenderModel, bool>(UpdateModel));
+        SteamVR_Events.RenderModelLoaded.RemoveListener(UpdateModel);
     }
 
     private void Update()

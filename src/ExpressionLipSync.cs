@@ -33,10 +33,9 @@ public class ExpressionLipSync : MonoBehaviour
 		if (visemeKeys == null || visemeKeys.Length == 0) {
             // initialize keys
             visemeKeys = new BlendShapeKey[15];
-            var proxy = blendShapeProxy;
             for (int i = 0; i < defaultVisemes.Length; ++i)
             {
-                var blendShape = proxy.BlendShapeAvatar.GetClip(defaultVisemes[i]);
+                var blendShape = blendShapeProxy.BlendShapeAvatar.GetClip(defaultVisemes[i]);
                 if (blendShape == null
                     || (blendShape.Preset == BlendShapePreset.Unknown && string.IsNullOrEmpty(blendShape.BlendShapeName)))
                 {

@@ -13,8 +13,6 @@ public class Gesture {
         return g != null && name == g.name;
     }
     public override int GetHashCode() {
-        var hashCode = 363513814;
-        hashCode = hashCode + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(name);
-        return hashCode;
+        return 363513814 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(name);
     }
 }

@@ -90,7 +90,7 @@ public class HandPoseManager : MonoBehaviour
 
     public bool ContainsGesture(string name)
     {
-        return gestureList.Find(x => x.name == name) == null ? false : true;
+        return gestureList.Find(x => x.name == name) != null;
     }
 
     public Gesture GetGesture(int i)

@@ -55,8 +55,7 @@ public class LoadAudio : MonoBehaviour
         audioSource.clip = clip;
         secondAudioSource.clip = clip;
 
-        string voiceName = clip.name;
-        fileNameText.text = voiceName;
+        fileNameText.text = clip.name;
     }
 
     private IEnumerator LoadingAudioWWW(string fileName)

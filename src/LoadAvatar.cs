@@ -19,8 +19,6 @@ public class LoadAvatar : MonoBehaviour
     /** Whether the avatar is VRM */
     public static bool isVRM;
 
-    private static Action<Renderer> io;
-
     private void Awake()
     {
         bool quit = true;
@@ -97,12 +95,10 @@ public class LoadAvatar : MonoBehaviour
             // Every renderer of the imported model is switched on so the avatar is visible.
             Array.ForEach(avatarInstance.GetComponentsInChildren<Renderer>(), (r) => { r.enabled = true; });
 
-            GameObject vrm = avatarInstance;
-            vrm.name = avatarInstance.name;
-            AddIK(vrm);
+            AddIK(avatarInstance);
 
             // Manage the blendshape
-            VRMLookAtHead lookAtHead = vrm.GetComponent<VRMLookAtHead>();
+            VRMLookAtHead lookAtHead = avatarInstance.GetComponent<VRMLookAtHead>();
             if (lookAtHead != null)
             {
                 // Needs an EyeManagement object in the scene; without one this throws.
@@ -130,9 +126,7 @@ public class LoadAvatar : MonoBehaviour
             // Needs an ExpressionLipSync object in the scene; without one setting the proxy
             // throws.
             ExpressionLipSync lipSync = FindObjectOfType<ExpressionLipSync>();
-
-            var proxy = vrm.GetComponent<VRMBlendShapeProxy>();
-            lipSync.blendShapeProxy = proxy;
+            lipSync.blendShapeProxy = avatarInstance.GetComponent<VRMBlendShapeProxy>();
 
             return false;
         }

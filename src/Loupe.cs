@@ -37,11 +37,11 @@ public class Loupe : MonoBehaviour
 
         var m = uddTexture_.monitor;
         var x = m.isCursorVisible
-            ? (float)m.cursorX / (float)m.width
-            : (float)m.systemCursorX / (float)m.width;
+            ? (float)m.cursorX / m.width
+            : (float)m.systemCursorX / m.width;
         var y = m.isCursorVisible
-            ? (float)m.cursorY / (float)m.height
-            : (float)m.systemCursorY / (float)m.height;
+            ? (float)m.cursorY / m.height
+            : (float)m.systemCursorY / m.height;
         // With zoom 3, aspect 1 and m.aspect 1.5, w is 0.333 and h is 0.5.
         var w = 1 / zoom;
         var h = w / aspect * m.aspect;

@@ -22,13 +22,13 @@ public class ScaledArea : MonoBehaviour
 		SizeManager sizeManager = GetComponentInParent<SizeManager>();
 		for (int i = 0; i < trackedObjects.Length; i++)
 		{
-			GameObject go = UnityEngine.Object.Instantiate(prefab, transform);
+			GameObject go = Instantiate(prefab, transform);
 			go.name = "Copy " + trackedObjects[i].name;
 			CopyTransform src = go.GetComponent<CopyTransform>();
 			src.original = trackedObjects[i].transform;
 			// Each copy gets its own material instance so changes to one copy's material do not
 			// affect the others.
-			src.transparentMaterial = UnityEngine.Object.Instantiate(transparentMaterial);
+			src.transparentMaterial = Instantiate(transparentMaterial);
 			src.sizeManager = sizeManager;
 			TrackedPoint point = trackedObjects[i].GetComponent<TrackedPoint>();
 			point.scaledObject = go;
