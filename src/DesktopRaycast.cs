@@ -127,15 +127,15 @@ public class DesktopRaycast : MonoBehaviour {
         }
 
         Vector3 position = source.position;
-        Vector3 rotation = source.forward;
+        Vector3 direction = source.forward;
 
-        Debug.DrawRay(position, rotation, Color.cyan);
+        Debug.DrawRay(position, direction, Color.cyan);
 
         // Monitors are tried in list order and the first hit is returned, so overlapping monitors
         // resolve to the earlier one.
         for (int i = 0; i < monitorCreator.monitors.Count; i++)
         {
-            Texture.RayCastResult result = monitorCreator.monitors[i].uddTexture.RayCast(position, rotation);
+            Texture.RayCastResult result = monitorCreator.monitors[i].uddTexture.RayCast(position, direction);
 
             if (result.hit)
             {

@@ -92,11 +92,11 @@ public class ExpressionManager : MonoBehaviour
     void Update()
     {
         //配列の初期化
-        bool expressionflag = false;
+        bool inputFieldSelected = false;
         // While a UI text field has focus, key presses type text instead of holding expressions.
         if (system.currentSelectedGameObject != null && system.currentSelectedGameObject.GetComponent<InputField>() != null) 
         {
-            expressionflag = true;
+            inputFieldSelected = true;
         }
 
         for (int i = 0; i < blendArray.Length; i++)
@@ -115,7 +115,7 @@ public class ExpressionManager : MonoBehaviour
             // back.
             if (expression.time == 0)
             {
-                if (!expressionflag && Input.GetKey(expression.key))
+                if (!inputFieldSelected && Input.GetKey(expression.key))
                 {
                     ApplyExpression(expression, 1.0f);
                 }
@@ -126,7 +126,7 @@ public class ExpressionManager : MonoBehaviour
             }
             else
             {
-                if (!expressionflag && Input.GetKey(expression.key))
+                if (!inputFieldSelected && Input.GetKey(expression.key))
                 {
                     // Ramp up at one unit per second up to time, e.g. a 0.5 s expression reaches
                     // full weight after 0.5 s held.

@@ -39,11 +39,11 @@ public class EyeManagement : MonoBehaviour
 
         //We don't have scaling in this node, so ignore that
         transform.parent.parent = LoadAvatar.avatarIk.references.head;
-        Animator l = LoadAvatar.avatarIk.GetComponent<Animator>();
+        Animator animator = LoadAvatar.avatarIk.GetComponent<Animator>();
 
         //Set the position to be right above the point between the eyes, when the avatar has them.
-        if (l.GetBoneTransform(HumanBodyBones.LeftEye) != null && l.GetBoneTransform(HumanBodyBones.RightEye) != null)
-            transform.parent.position = (l.GetBoneTransform(HumanBodyBones.LeftEye).position + l.GetBoneTransform(HumanBodyBones.RightEye).position) / 2
+        if (animator.GetBoneTransform(HumanBodyBones.LeftEye) != null && animator.GetBoneTransform(HumanBodyBones.RightEye) != null)
+            transform.parent.position = (animator.GetBoneTransform(HumanBodyBones.LeftEye).position + animator.GetBoneTransform(HumanBodyBones.RightEye).position) / 2
                                          + Vector3.forward;
 
 

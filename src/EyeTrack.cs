@@ -28,10 +28,10 @@ public class EyeTrack : MonoBehaviour
 
     void Start()
     {
-        Animator a = GetComponent<Animator>();
-        if (a) {
-            eye1 = a.GetBoneTransform(HumanBodyBones.LeftEye);
-            eye2 = a.GetBoneTransform(HumanBodyBones.RightEye);
+        Animator animator = GetComponent<Animator>();
+        if (animator) {
+            eye1 = animator.GetBoneTransform(HumanBodyBones.LeftEye);
+            eye2 = animator.GetBoneTransform(HumanBodyBones.RightEye);
         }
         // Without both eye bones there is nothing to turn.
         if (eye1 == null || eye2 == null)
@@ -52,15 +52,15 @@ public class EyeTrack : MonoBehaviour
     {
         if (target == null) return;
 
-        Vector3 s = (eye1.position + eye2.position) / 2.0f;
+        Vector3 center = (eye1.position + eye2.position) / 2.0f;
         // Both eyes aim along one direction from their midpoint, so they stay parallel rather than
         // converging.
-        Vector3 d = target.position - s;
+        Vector3 direction = target.position - center;
 
-        Quaternion r = Quaternion.Slerp(eye1.parent.rotation * baseLocalRotation1, Quaternion.LookRotation(d, Vector3.up) * baseRotation1, weight);
+        Quaternion r = Quaternion.Slerp(eye1.parent.rotation * baseLocalRotation1, Quaternion.LookRotation(direction, Vector3.up) * baseRotation1, weight);
         eye1.rotation = Quaternion.Euler(leftAltRotation) * r;
 
-        r = Quaternion.Slerp(eye2.parent.rotation * baseLocalRotation2, Quaternion.LookRotation(d, Vector3.up) * baseRotation2, weight);
+        r = Quaternion.Slerp(eye2.parent.rotation * baseLocalRotation2, Quaternion.LookRotation(direction, Vector3.up) * baseRotation2, weight);
         eye2.rotation = Quaternion.Euler(rightAltRotation) * r;
 
         // Clamping happens last, after the per-eye offsets, so the offsets cannot push an eye past

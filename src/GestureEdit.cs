@@ -124,11 +124,11 @@ public class GestureEdit : MonoBehaviour {
     }
 
     void AddGestureButton(Gesture gesture) {
-        GameObject newMode = Instantiate(buttonPrefab, container.transform);
-        Text t = newMode.GetComponentInChildren<Text>();
+        GameObject newButton = Instantiate(buttonPrefab, container.transform);
+        Text t = newButton.GetComponentInChildren<Text>();
         t.text = gesture.name;
-        newMode.GetComponent<GestureButton>().gestureEdit = this;
-        newMode.GetComponentInChildren<Toggle>().group = container;
+        newButton.GetComponent<GestureButton>().gestureEdit = this;
+        newButton.GetComponentInChildren<Toggle>().group = container;
     }
 
     /// <summary>

@@ -12,25 +12,25 @@ public class LightingControl : MonoBehaviour
         // lighting is captured as the starting configuration.
         if (ConfigSaver.instance.ConfigExists)
         {
-            SerializedConfig.LightingInfo ligtInfo = ConfigSaver.instance.configuration.lightingInfo;
+            SerializedConfig.LightingInfo lightingInfo = ConfigSaver.instance.configuration.lightingInfo;
 
             var currentAngle = sun.transform.rotation.eulerAngles;
-            currentAngle.y = ligtInfo.sunYaw;
-            currentAngle.x = ligtInfo.sunPitch;
+            currentAngle.y = lightingInfo.sunYaw;
+            currentAngle.x = lightingInfo.sunPitch;
             sun.transform.rotation = Quaternion.Euler(currentAngle);
-            sun.intensity = ligtInfo.sunIntensity;
+            sun.intensity = lightingInfo.sunIntensity;
             // Ambient light is kept grey, so its red channel is read back as the intensity.
-            RenderSettings.ambientLight = Color.Lerp(Color.black, Color.white, ligtInfo.ambientIntensity);
+            RenderSettings.ambientLight = Color.Lerp(Color.black, Color.white, lightingInfo.ambientIntensity);
         }
         else
         {
-            var ligtInfo = new SerializedConfig.LightingInfo();
-            ligtInfo.sunIntensity = sun.intensity;
+            var lightingInfo = new SerializedConfig.LightingInfo();
+            lightingInfo.sunIntensity = sun.intensity;
             var currentAngle = sun.transform.rotation.eulerAngles;
-            ligtInfo.sunPitch = currentAngle.x;
-            ligtInfo.sunYaw = currentAngle.y;
-            ligtInfo.ambientIntensity = RenderSettings.ambientLight.r;
-            ConfigSaver.instance.configuration.lightingInfo = ligtInfo;
+            lightingInfo.sunPitch = currentAngle.x;
+            lightingInfo.sunYaw = currentAngle.y;
+            lightingInfo.ambientIntensity = RenderSettings.ambientLight.r;
+            ConfigSaver.instance.configuration.lightingInfo = lightingInfo;
         }
     }
 
@@ -82,7 +82,7 @@ public class LightingControl : MonoBehaviour
     /// <summary>
     /// Returns the red channel, which equals the intensity because the ambient colour is grey.
     /// </summary>
-    public float GetAmbiantIntensity()
+    public float GetAmbientIntensity()
     {
         return RenderSettings.ambientLight.r;
     }

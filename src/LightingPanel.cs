@@ -12,6 +12,6 @@ public class LightingPanel : MonoBehaviour {
         sliders[0].value = lightingControl.GetSunYaw();
         sliders[1].value = lightingControl.GetSunPitch();
         sliders[2].value = lightingControl.GetSunIntensity();
-        sliders[3].value = lightingControl.GetAmbiantIntensity();
+        sliders[3].value = lightingControl.GetAmbientIntensity();
     }
 }

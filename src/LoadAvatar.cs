@@ -178,16 +178,16 @@ public class LoadAvatar : MonoBehaviour
                 }
 
                 // Manage the blendshape
-                ExpressionInfo expressionManager = avatarIk.GetComponent<ExpressionInfo>();
-                if (expressionManager != null)
+                ExpressionInfo expressionInfo = avatarIk.GetComponent<ExpressionInfo>();
+                if (expressionInfo != null)
                 {
                     var blendProxy = avatarInstance.AddComponent<VRMBlendShapeProxy>();
                     BlendShapeAvatar blendAvatar = ScriptableObject.CreateInstance<BlendShapeAvatar>();
                     blendProxy.BlendShapeAvatar = blendAvatar;
                     blendAvatar.Clips = new System.Collections.Generic.List<BlendShapeClip>();
-                    for (int i = 0; i < expressionManager.expressions.Length; i++)
+                    for (int i = 0; i < expressionInfo.expressions.Length; i++)
                     {
-                        BlendExpression bExpression = expressionManager.expressions[i];
+                        BlendExpression bExpression = expressionInfo.expressions[i];
                         BlendShapeClip curClip = ScriptableObject.CreateInstance<BlendShapeClip>();
                         curClip.BlendShapeName = bExpression.name;
                         var blendShapes = new System.Collections.Generic.List<BlendShapeBinding>();
@@ -198,11 +198,11 @@ public class LoadAvatar : MonoBehaviour
                                 // Morph values of zero or below are left out of the clip.
                                 if (bExpression.morphArrays[j].morphValues[k] > 0)
                                 {
-                                    BlendShapeBinding curShapeCip = new BlendShapeBinding();
-                                    curShapeCip.Index = k;
-                                    curShapeCip.RelativePath = bExpression.morphArrays[j].renderer;
-                                    curShapeCip.Weight = bExpression.morphArrays[j].morphValues[k];
-                                    blendShapes.Add(curShapeCip);
+                                    BlendShapeBinding binding = new BlendShapeBinding();
+                                    binding.Index = k;
+                                    binding.RelativePath = bExpression.morphArrays[j].renderer;
+                                    binding.Weight = bExpression.morphArrays[j].morphValues[k];
+                                    blendShapes.Add(binding);
                                 }
                             }
                         }

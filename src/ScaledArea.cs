@@ -24,12 +24,12 @@ public class ScaledArea : MonoBehaviour
 		{
 			GameObject go = Instantiate(prefab, transform);
 			go.name = "Copy " + trackedObjects[i].name;
-			CopyTransform src = go.GetComponent<CopyTransform>();
-			src.original = trackedObjects[i].transform;
+			CopyTransform copy = go.GetComponent<CopyTransform>();
+			copy.original = trackedObjects[i].transform;
 			// Each copy gets its own material instance so changes to one copy's material do not
 			// affect the others.
-			src.transparentMaterial = Instantiate(transparentMaterial);
-			src.sizeManager = sizeManager;
+			copy.transparentMaterial = Instantiate(transparentMaterial);
+			copy.sizeManager = sizeManager;
 			TrackedPoint point = trackedObjects[i].GetComponent<TrackedPoint>();
 			point.scaledObject = go;
 			// Copies of points not connected yet start hidden.

@@ -222,7 +222,7 @@ public class ShortcutManager : MonoBehaviour
 		// later save has them.
 		if(!ConfigSaver.instance.ConfigExists)
 		{
-			ConfigSaver.instance.configuration.shortcuts = GetShorcutsSerialized();
+			ConfigSaver.instance.configuration.shortcuts = GetShortcutsSerialized();
 			return;
 		}
 
@@ -283,7 +283,7 @@ public class ShortcutManager : MonoBehaviour
 
 	public void SaveConfig()
 	{
-		ConfigSaver.instance.configuration.shortcuts = GetShorcutsSerialized();
+		ConfigSaver.instance.configuration.shortcuts = GetShortcutsSerialized();
 		ConfigSaver.instance.SaveConfig();
 	}
 
@@ -328,7 +328,7 @@ public class ShortcutManager : MonoBehaviour
 		}
 	}
 
-	public SerializedConfig.ShortcutSerialized[] GetShorcutsSerialized()
+	public SerializedConfig.ShortcutSerialized[] GetShortcutsSerialized()
     {
 		// Count sums the three lists, giving one slot per shortcut.
 		SerializedConfig.ShortcutSerialized[] serializedShortcuts = new SerializedConfig.ShortcutSerialized[shortcuts.Count];
