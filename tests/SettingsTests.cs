@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Job 4: config.dat.</summary>
+/// <summary>The settings file, config.dat.</summary>
 public class SettingsTests : ProgramTest
 {
     [Fact]
