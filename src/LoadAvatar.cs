@@ -1,5 +1,6 @@
 using RootMotion.FinalIK;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -184,13 +185,13 @@ public class LoadAvatar : MonoBehaviour
                     var blendProxy = avatarInstance.AddComponent<VRMBlendShapeProxy>();
                     BlendShapeAvatar blendAvatar = ScriptableObject.CreateInstance<BlendShapeAvatar>();
                     blendProxy.BlendShapeAvatar = blendAvatar;
-                    blendAvatar.Clips = new System.Collections.Generic.List<BlendShapeClip>();
+                    blendAvatar.Clips = new List<BlendShapeClip>();
                     for (int i = 0; i < expressionInfo.expressions.Length; i++)
                     {
                         BlendExpression bExpression = expressionInfo.expressions[i];
                         BlendShapeClip curClip = ScriptableObject.CreateInstance<BlendShapeClip>();
                         curClip.BlendShapeName = bExpression.name;
-                        var blendShapes = new System.Collections.Generic.List<BlendShapeBinding>();
+                        var blendShapes = new List<BlendShapeBinding>();
                         for (int j = 0; j < bExpression.morphArrays.Length; j++)
                         {
                             for (int k = 0; k < bExpression.morphArrays[j].morphValues.Length; k++)
@@ -216,11 +217,11 @@ public class LoadAvatar : MonoBehaviour
                         ExpressionLipSync vrmOculusLipSync = FindObjectOfType<ExpressionLipSync>();
                         vrmOculusLipSync.blendShapeProxy = blendProxy;
                         // Fifteen viseme slots; those with no expression name stay default.
-                        vrmOculusLipSync.visemeKeys = new VRM.BlendShapeKey[15];
+                        vrmOculusLipSync.visemeKeys = new BlendShapeKey[15];
                         for (int i = 0; i < 15; i++)
                         {
                             if (lipSync.blendshapeExpression[i] != null)
-                                vrmOculusLipSync.visemeKeys[i] = new VRM.BlendShapeKey(lipSync.blendshapeExpression[i]);
+                                vrmOculusLipSync.visemeKeys[i] = new BlendShapeKey(lipSync.blendshapeExpression[i]);
                         }
                     }
                 }
